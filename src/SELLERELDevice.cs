@@ -1173,7 +1173,7 @@ namespace SoldeTra
                 string strJson = JsonConvert.SerializeObject(new CDMRemoteAuthenticationPushButtonRequestByTimeOut
                 {
                     version = "1.0.0",
-                    pushbuttonTimeout = 30
+                    pushbuttonTimeout = pushbuttonTimeOut
                 }, new JsonSerializerSettings
                 {
                     NullValueHandling = NullValueHandling.Ignore
