@@ -1183,7 +1183,7 @@ namespace SoldeTra
 
                 HttpRequest httpRequest = new HttpRequest(@"/cdm/remoteAuthentication/v1/pushbuttons", strJson,
                     HttpRequest.MethodFilter.POST)
-                { ConnectionTimeout = -1 };
+                { ConnectionTimeout = timeOut };
 
                 HttpResponse httpResponse = HttpPostRequest(httpRequest);
 
@@ -1243,7 +1243,7 @@ namespace SoldeTra
 
                 HttpRequest httpRequest = new HttpRequest(@"/cdm/remoteAuthentication/v1/pushbuttons", strJson,
                     HttpRequest.MethodFilter.POST)
-                { ConnectionTimeout = -1 };
+                { ConnectionTimeout = timeOut };
 
                 HttpResponse httpResponse = HttpPostRequest(httpRequest);
 
@@ -1303,7 +1303,7 @@ namespace SoldeTra
 
                 HttpRequest httpRequest = new HttpRequest(@"/cdm/remoteAuthentication/v1/tokens", strJson,
                     HttpRequest.MethodFilter.POST)
-                { ConnectionTimeout = -1 };
+                { ConnectionTimeout = timeOut };
 
                 HttpResponse httpResponse = HttpPostRequest(httpRequest);
 
@@ -1365,7 +1365,7 @@ namespace SoldeTra
 
                 HttpRequest httpRequest = new HttpRequest(@"/cdm/remoteAuthentication/v1/config", strJson,
                    HttpRequest.MethodFilter.PUT)
-                { ConnectionTimeout = -1 };
+                { ConnectionTimeout = timeOut };
 
                 HttpResponse httpResponse = HttpPutRequest(httpRequest);
 
@@ -1407,7 +1407,7 @@ namespace SoldeTra
 
                 HttpRequest httpRequest = new HttpRequest(!singleToken ? @"/cdm/remoteAuthentication/v1/tokens" :
                      @"/cdm/remoteAuthentication/v1/tokens/0", HttpRequest.MethodFilter.DELETE)
-                { ConnectionTimeout = -1 };
+                { ConnectionTimeout = timeOut };
 
                 HttpResponse httpResponse = HttpDeleteRequest(httpRequest);
 
