@@ -847,7 +847,6 @@ namespace SoldeTra
 
             HttpResponse httpResponse = new HttpResponse("904");
             HttpRequest httpRequest = null;
-            string status = string.Empty;
             bool bret = false;
             
             try
@@ -883,8 +882,7 @@ namespace SoldeTra
                                 _logger.LogInfo("CDM AWC Capabilities API call is failed and response. ResponseCode - " + httpResponse.ResponseCode, LogMessageType.Important);
                             }
 
-                            status = httpResponse.ResponseCode;
-                            CdmApiStatus = status;
+                            CdmApiStatus = httpResponse.ResponseCode;
                         }
                         break;
 
@@ -913,8 +911,7 @@ namespace SoldeTra
                                 _logger.LogInfo("CDM AWC SignedPublicKey API call is failed and response. ResponseCode - " + httpResponse.ResponseCode, LogMessageType.Important);
                             }
 
-                            status = httpResponse.ResponseCode;
-                            CdmApiStatus = status;
+                            CdmApiStatus = httpResponse.ResponseCode;
                         }
                         break;
                     
@@ -944,8 +941,7 @@ namespace SoldeTra
                                 _logger.LogInfo("CDM AWC PrinterDiscovery API call is failed and response. ResponseCode - " + httpResponse.ResponseCode, LogMessageType.Important);
                             }
 
-                            status = httpResponse.ResponseCode;
-                            CdmApiStatus = status;
+                            CdmApiStatus = httpResponse.ResponseCode;
                         }
                         break;
 
@@ -974,8 +970,7 @@ namespace SoldeTra
                                 _logger.LogInfo("CDM AWC State API call is failed and response. ResponseCode - " + httpResponse.ResponseCode, LogMessageType.Important);
                             }
 
-                            status = httpResponse.ResponseCode;
-                            CdmApiStatus = status;
+                            CdmApiStatus = httpResponse.ResponseCode;
                         }
                         break;
                     case ResourceName.REMOTEAUTHENTICATION_CAPABILITIES:
@@ -1003,8 +998,7 @@ namespace SoldeTra
                                 _logger.LogInfo("CDM RemoteAuth Capabilities API call is failed and response. ResponseCode - " + httpResponse.ResponseCode, LogMessageType.Important);
                             }
 
-                            status = httpResponse.ResponseCode;
-                            CdmApiStatus = status;
+                            CdmApiStatus = httpResponse.ResponseCode;
                         }
                         break;
                     case ResourceName.REMOTEAUTHENTICATION_CONFIG:
@@ -1032,8 +1026,7 @@ namespace SoldeTra
                                 _logger.LogInfo("CDM RemoteAuth Config API call is failed and response. ResponseCode - " + httpResponse.ResponseCode, LogMessageType.Important);
                             }
 
-                            status = httpResponse.ResponseCode;
-                            CdmApiStatus = status;
+                            CdmApiStatus = httpResponse.ResponseCode;
                         }
                         break;
                     case ResourceName.REMOTEAUTHENTICATION_PUSHBUTTONS_SESSIONID:
@@ -1061,21 +1054,18 @@ namespace SoldeTra
                                 _logger.LogInfo("CDM RemoteAuth Pushbutton API call is failed and response. ResponseCode - " + httpResponse.ResponseCode, LogMessageType.Important);
                             }
 
-                            status = httpResponse.ResponseCode;
-                            CdmApiStatus = status;
+                            CdmApiStatus = httpResponse.ResponseCode;
                         }
                         break;
                 }
             }
             catch (HttpCommunicationException e)
             {
-                string exep = "Caught communication exception. Message - " + e.Message;
-                _logger.LogError(exep, LogMessageType.Important);
+                _logger.LogError("Caught communication exception. Message - " + e.Message, LogMessageType.Important);
             }
             catch (Exception e)
             {
-                string exep = "Caught exception. Message - " + e.Message;
-                _logger.LogError(exep, LogMessageType.Important);
+                _logger.LogError("Caught exception. Message - " + e.Message, LogMessageType.Important);
             }
 
             return bret;
