@@ -1343,7 +1343,7 @@ namespace SoldeTra
 
                 string strJson = JsonConvert.SerializeObject(new CDMremoteAuthenticationConfigRequest
                 {
-                    pushbuttonEnabled = pushbuttonEnabled == true ? "true" : "false",
+                    pushbuttonEnabled = pushbuttonEnabled ? "true" : "false",
                     version = "1.0.0"
                 }, new JsonSerializerSettings
                 {
