@@ -1080,8 +1080,8 @@ namespace SoldeTra
         /// <param name="password">string password</param>
         /// <param name="uuid">string uuid</param>
         /// <param name="pin">string pin</param>
-        /// <param name="pbTimeout">integer pbTimeout</param>
-        /// <param name="configTimeout">integer configTimeout</param>
+        /// <param name="pbTimeOut">integer pbTimeOut</param>
+        /// <param name="configTimeOut">integer configTimeOut</param>
         /// <param name="language">string language</param>
         /// <returns>true or false</returns>
         public bool SetCDMWirelessConfiguration(string signedPublicKey, string ssid, string password, Guid uuid, string pin, int pbTimeOut, int configTimeOut, string language)
@@ -1151,7 +1151,7 @@ namespace SoldeTra
         /// <summary>
         /// Sets the CDM push button with timeout.
         /// </summary>
-        /// <param name="pushButtonTimeout">integer pushbuttonTimeOut</param>
+        /// <param name="pushbuttonTimeOut">integer pushbuttonTimeOut</param>
         /// <param name="timeOut">integer requestTimeout</param>
         /// <returns>CDMRemoteAuthenticationPushButton object</returns>
         public CDMRemoteAuthenticationPushButton SetCDMPushButton(int pushbuttonTimeOut, int timeOut)
